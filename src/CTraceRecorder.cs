@@ -1,0 +1,67 @@
+using System;
+using System.Diagnostics;
+using System.Text;
+
+namespace Allador.Diagnostics
+{
+	public class CTraceRecorder : DefaultTraceListener
+	{
+		private StringBuilder s_sbTraceMessages = new StringBuilder();
+
+		public string TraceMessages
+		{
+			get
+			{
+				return s_sbTraceMessages.ToString();
+			}
+		}
+
+		/// <summary>
+		/// Only tagged messages are kept; debug and untagged messages are dropped without reaching
+		/// the default listener.
+		/// </summary>
+		public override void Write(string sMessage)
+		{
+			if(sMessage.StartsWith("TraceException") ||
+				sMessage.StartsWith("TraceError") ||
+				sMessage.StartsWith("TraceWarning") ||
+				sMessage.StartsWith("TraceInfo"))
+			{
+				string[] saMessages = sMessage.Split('|');
+				foreach(string msg in saMessages)
+				{
+					s_sbTraceMessages.Append(msg);
+					s_sbTraceMessages.Append("\r\n");
+				}
+				s_sbTraceMessages.Append("--------------------------------------------------------------------------------------------\r\n");
+			}
+			else if(sMessage.StartsWith("TraceLine"))
+			{
+				string[] saMessages = sMessage.Split('|');
+				if(saMessages.Length == 2)
+				{
+					s_sbTraceMessages.Append(saMessages[1]);
+					s_sbTraceMessages.Append("\r\n");
+				}
+			}
+			else if(sMessage.StartsWith("TraceText"))
+			{
+				// Text is appended without a line break, so consecutive TraceText calls run
+				// together.
+				string[] saMessages = sMessage.Split('|');
+				if(saMessages.Length == 2)
+				{
+					s_sbTraceMessages.Append(saMessages[1]);
+				}
+			}
+		}
+		/// <summary>
+		/// Replaces the buffer instead of clearing it; strings already returned by TraceMessages
+		/// stay unchanged.
+		/// </summary>
+		public void Reset()
+		{
+			s_sbTraceMessages = new StringBuilder();
+		}
+	}
+}
