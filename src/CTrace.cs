@@ -10,11 +10,11 @@ namespace Allador.Diagnostics
 		/// </summary>
 		public static void TraceException(System.Exception exception)
 		{
-			TraceException(exception.StackTrace, exception.Message, String.Empty);
+			TraceException(exception.StackTrace ?? String.Empty, exception.Message, String.Empty);
 		}
 		public static void TraceException(System.Exception exception, string sCommand)
 		{
-			TraceException(exception.StackTrace, exception.Message, sCommand);
+			TraceException(exception.StackTrace ?? String.Empty, exception.Message, sCommand);
 		}
 
 		public static void TraceException(string sStackTrace, string sErrorMessage, string sCommand)
@@ -63,7 +63,7 @@ namespace Allador.Diagnostics
     /// </summary>
     public static void TraceException(System.Exception exception, object parent, string sCommand="")
 	  {
-		  Trace.Write(new object[] { "TraceException|" + exception.StackTrace.Replace('|', '-') + "|" + exception.Message.Replace('|', '-') + "|" + sCommand.Replace('|', '-'), parent });
+		  Trace.Write(new object[] { "TraceException|" + (exception.StackTrace ?? String.Empty).Replace('|', '-') + "|" + exception.Message.Replace('|', '-') + "|" + sCommand.Replace('|', '-'), parent });
 	  }
    }
 }

@@ -172,6 +172,17 @@ namespace Allador.Diagnostics.Tests
 			CCapture capture = Listen(new CCapture(), () => CTrace.TraceException(ex, parent, "cmd"));
 			object[] oa = Assert.IsType<object[]>(Assert.Single(capture.Received));
 			Assert.Equal(new object[] { "TraceException|" + ex.StackTrace + "|boom|cmd", parent }, oa);
+
+			// An exception that was made but never thrown has no stack trace; it is still traced.
+			Exception unthrown = new InvalidOperationException("never thrown");
+			capture = Listen(new CCapture(), () =>
+			{
+				CTrace.TraceException(unthrown);
+				CTrace.TraceException(unthrown, "cmd");
+				CTrace.TraceException(unthrown, parent);
+			});
+			Assert.Equal(new object[] { "TraceException||never thrown|", "TraceException||never thrown|cmd" }, capture.Received.Take(2));
+			Assert.Equal(new object[] { "TraceException||never thrown|", parent }, capture.Received[2]);
 		}
 
 		[Fact]
