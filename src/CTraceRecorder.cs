@@ -6,13 +6,13 @@ namespace Allador.Diagnostics
 {
 	public class CTraceRecorder : DefaultTraceListener
 	{
-		private StringBuilder s_sbTraceMessages = new StringBuilder();
+		private StringBuilder m_sbTraceMessages = new StringBuilder();
 
 		public string TraceMessages
 		{
 			get
 			{
-				return s_sbTraceMessages.ToString();
+				return m_sbTraceMessages.ToString();
 			}
 		}
 
@@ -30,18 +30,18 @@ namespace Allador.Diagnostics
 				string[] saMessages = sMessage.Split('|');
 				foreach(string msg in saMessages)
 				{
-					s_sbTraceMessages.Append(msg);
-					s_sbTraceMessages.Append("\r\n");
+					m_sbTraceMessages.Append(msg);
+					m_sbTraceMessages.Append("\r\n");
 				}
-				s_sbTraceMessages.Append("--------------------------------------------------------------------------------------------\r\n");
+				m_sbTraceMessages.Append("--------------------------------------------------------------------------------------------\r\n");
 			}
 			else if(sMessage.StartsWith("TraceLine"))
 			{
 				string[] saMessages = sMessage.Split('|');
 				if(saMessages.Length == 2)
 				{
-					s_sbTraceMessages.Append(saMessages[1]);
-					s_sbTraceMessages.Append("\r\n");
+					m_sbTraceMessages.Append(saMessages[1]);
+					m_sbTraceMessages.Append("\r\n");
 				}
 			}
 			else if(sMessage.StartsWith("TraceText"))
@@ -51,7 +51,7 @@ namespace Allador.Diagnostics
 				string[] saMessages = sMessage.Split('|');
 				if(saMessages.Length == 2)
 				{
-					s_sbTraceMessages.Append(saMessages[1]);
+					m_sbTraceMessages.Append(saMessages[1]);
 				}
 			}
 		}
@@ -61,7 +61,7 @@ namespace Allador.Diagnostics
 		/// </summary>
 		public void Reset()
 		{
-			s_sbTraceMessages = new StringBuilder();
+			m_sbTraceMessages = new StringBuilder();
 		}
 	}
 }
